@@ -4,9 +4,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -19,6 +22,8 @@ namespace KactusAppServer
     public static class ServidorTcp
     {
         private const string Ns = "http://kactus";
+
+        private static readonly X509Certificate2 Certificado = ServidorTcp.CrearCertificado();
 
         /// <summary>
         /// dotnet run -- PUERTO [SEGUNDOS_INACTIVIDAD]
@@ -52,7 +57,7 @@ namespace KactusAppServer
         {
             using (cliente)
             {
-                NetworkStream flujo = cliente.GetStream();
+                Stream flujo = cliente.GetStream();
                 flujo.ReadTimeout = segundosInactividad * 1000;
                 MessageEncoder codificador = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
                 BufferManager memoria = BufferManager.CreateBufferManager(0, int.MaxValue);
@@ -74,7 +79,15 @@ namespace KactusAppServer
                         {
                             ServidorTcp.Leer(flujo, ServidorTcp.LeerTamano(flujo));
                         }
-                        else if (registro == 0x0C)
+                        else if (registro == 0x09)
+                        {
+                            ServidorTcp.Leer(flujo, ServidorTcp.LeerTamano(flujo));
+                            flujo.WriteByte(0x0A);
+                            SslStream seguro = new SslStream(flujo);
+                            seguro.AuthenticateAsServer(ServidorTcp.Certificado);
+                            flujo = seguro;
+                        }
+                        else if (registro == 0x0C && flujo is SslStream)
                         {
                             flujo.WriteByte(0x0B);
                         }
@@ -107,6 +120,30 @@ namespace KactusAppServer
                 {
                     // La sesión estuvo inactiva (o el cliente se fue): el servidor la cierra.
                 }
+            }
+        }
+
+        /// <summary>
+        /// El certificado TLS del servidor (localhost): se crea la primera vez y queda guardado, y de confianza, para el usuario.
+        /// </summary>
+        private static X509Certificate2 CrearCertificado()
+        {
+            const string Sujeto = "CN=localhost, O=KactusAppServer";
+            using (X509Store propios = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            using (X509Store raices = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                propios.Open(OpenFlags.ReadWrite);
+                raices.Open(OpenFlags.ReadWrite);
+                X509Certificate2 certificado = propios.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, Sujeto, false)
+                    .FirstOrDefault(c => c.NotAfter > DateTime.Now.AddDays(1));
+                if (certificado == null)
+                {
+                    CertificateRequest pedido = new CertificateRequest(Sujeto, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    certificado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(5));
+                    propios.Add(certificado);
+                    raices.Add(X509CertificateLoader.LoadCertificate(certificado.RawData));
+                }
+                return certificado;
             }
         }
 

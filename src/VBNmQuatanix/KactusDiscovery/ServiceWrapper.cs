@@ -3,7 +3,7 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal WCF (net.tcp, con sesión) hacia el servicio valueB del servidor de aplicaciones valueA (host:puerto).
+    /// Crea el canal WCF (net.tcp con TLS, con sesión) hacia el servicio valueB del servidor de aplicaciones valueA (host:puerto).
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -11,7 +11,9 @@ namespace KactusDiscovery
 
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
+            binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            ChannelFactory<T> factory = new ChannelFactory<T>(binding,
                 new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
             this.Channel = factory.CreateChannel();
         }
