@@ -152,7 +152,7 @@ namespace KNmQuatanixBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -177,7 +177,7 @@ namespace KNmQuatanixBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
 
             catch (Exception ex)
@@ -203,7 +203,7 @@ namespace KNmQuatanixBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -228,7 +228,7 @@ namespace KNmQuatanixBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -251,7 +251,7 @@ namespace KNmQuatanixBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -261,17 +261,17 @@ namespace KNmQuatanixBD
 
         object g_data_in, g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_servidor, g_servicio;
 
         public KNmQuatanix()
         {
         }
 
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         private void InicializaServer()
         {
-                Set_Appserver(g_valueA, g_valueB);
+                Set_Appserver(g_servidor, g_servicio);
 
                 if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 {
@@ -281,8 +281,8 @@ namespace KNmQuatanixBD
 
         public void Set_Appserver(string valueA, string valueB)
         {            
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_servicio = valueB;
 
                 var factory = new ServiceWrapper<IAppServerWcfContract>(valueA, valueB);
                 com = factory.Channel;
@@ -353,11 +353,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -378,11 +378,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -402,11 +402,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -430,11 +430,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -456,11 +456,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -482,11 +482,11 @@ namespace KNmQuatanixBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
