@@ -36,7 +36,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount,
@@ -50,7 +50,7 @@ namespace KNmQuatanixBD
                     return result;
                 }
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount,
@@ -102,7 +102,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
@@ -110,7 +110,7 @@ namespace KNmQuatanixBD
                 Params = "";
                 return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText,
@@ -145,7 +145,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, Dat);
@@ -170,7 +170,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
@@ -196,7 +196,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
@@ -221,7 +221,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -510,7 +510,7 @@ namespace KNmQuatanixBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 object[] pDataDentro = (object[])pDataIN;
@@ -521,7 +521,7 @@ namespace KNmQuatanixBD
                 pDataOUT = pDataFuera;
                 return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object[] pDataDentro = (object[])pDataIN;
