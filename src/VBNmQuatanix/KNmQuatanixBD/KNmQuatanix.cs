@@ -369,8 +369,7 @@ namespace KNmQuatanixBD
         {
             try
             {
-                DateTime result = com.BuscarFechaServidor();
-                return result;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -446,9 +445,7 @@ namespace KNmQuatanixBD
             try
             {
                 object[] pDataI = (object[])pDataIN;
-                int result = com.GenerarRMT(pDataI);
-
-                return result;
+                return com.GenerarRMT(pDataI);
             }
             catch (System.ServiceModel.FaultException exception)
             {
